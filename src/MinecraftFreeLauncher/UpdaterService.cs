@@ -52,8 +52,8 @@ internal sealed class UpdaterService
             throw new InvalidDataException("The update is too large.");
         }
 
-        await using (var source = await response.Content.ReadAsStreamAsync(cancellationToken))
-        await using (var target = new FileStream(temporaryPath, FileMode.Create, FileAccess.Write, FileShare.None, 81920, useAsync: true))
+        using (var source = await response.Content.ReadAsStreamAsync(cancellationToken))
+        using (var target = new FileStream(temporaryPath, FileMode.Create, FileAccess.Write, FileShare.None, 81920, useAsync: true))
         {
             var buffer = new byte[81920];
             var total = 0L;
@@ -84,7 +84,7 @@ internal sealed class UpdaterService
             throw new InvalidDataException("The downloaded update size does not match the manifest.");
         }
         string actual;
-        await using (var checkedStream = File.OpenRead(temporaryPath))
+        using (var checkedStream = File.OpenRead(temporaryPath))
         {
             // Lowercase hex so the later hex comparison reads the same digest form as the manifest
             // value.
