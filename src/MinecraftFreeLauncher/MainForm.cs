@@ -218,9 +218,8 @@ internal sealed class MainForm : Form
         // place.
         if (remoteResult.HeroImagePath is not null)
         {
-            // The old image is disposed before it is replaced, because only _heroImage references
-            // it.
-            _heroImage?.Dispose();
+            // The old image is not disposed here: the page built before still paints it until the
+            // page is rebuilt, and under Mono even after, so it is left to the collector.
             // Image.FromFile keeps the file locked until it is disposed. Copying into a new Bitmap
             // and disposing the original releases the cached file.
             using var stream = Image.FromFile(remoteResult.HeroImagePath);

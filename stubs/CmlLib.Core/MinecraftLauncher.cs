@@ -99,9 +99,15 @@ public sealed class MinecraftLauncher(MinecraftPath path)
             ["user_type"] = session.UserType, ["version_type"] = (string?)json["type"], ["resolution_width"] = option.ScreenWidth.ToString(CultureInfo.InvariantCulture),
             ["resolution_height"] = option.ScreenHeight.ToString(CultureInfo.InvariantCulture), ["user_properties"] = "{}", ["clientid"] = string.Empty, ["auth_xuid"] = string.Empty,
         };
+        // A version before 1.13 gives one string with no rules, so the demo and the window size
+        // are added to it here.
         var gameArguments = json["arguments"]?["game"] is JsonArray arguments
             ? Arguments(arguments, features)
-            : ((string?)json["minecraftArguments"] ?? string.Empty).Split([' '], StringSplitOptions.RemoveEmptyEntries);
+            : [
+                .. ((string?)json["minecraftArguments"] ?? string.Empty).Split([' '], StringSplitOptions.RemoveEmptyEntries),
+                .. option.IsDemo ? ["--demo"] : Array.Empty<string>(),
+                .. features["has_custom_resolution"] ? ["--width", "${resolution_width}", "--height", "${resolution_height}"] : Array.Empty<string>(),
+            ];
         var classPath = string.Join(Path.PathSeparator.ToString(), Files(json, version).Select(file => file.Path));
         IEnumerable<string> commandLine =
         [
