@@ -37,17 +37,20 @@ internal sealed class TelemetryService : IDisposable
     public async Task StopAsync()
     {
         if (_heartbeat is null) return;
-        await TrackAsync("session.ended");
+        // Stopped before the last event is sent, so a start while it is on its way starts anew.
         _heartbeat.Cancel();
         _heartbeat = null;
+        await SendAsync("session.ended", "info", null, null);
     }
 
     /// <summary>
     /// Returns at once when the service is not started; a failed send is dropped, never thrown.
     /// </summary>
-    public async Task TrackAsync(string name, string level = "info", string? message = null, IReadOnlyDictionary<string, object>? metrics = null)
+    public Task TrackAsync(string name, string level = "info", string? message = null, IReadOnlyDictionary<string, object>? metrics = null) =>
+        _heartbeat is null ? Task.CompletedTask : SendAsync(name, level, message, metrics);
+
+    private async Task SendAsync(string name, string level, string? message, IReadOnlyDictionary<string, object>? metrics)
     {
-        if (_heartbeat is null) return;
         var payload = JsonSerializer.Serialize(new Dictionary<string, object?>
         {
             ["event"] = name,
