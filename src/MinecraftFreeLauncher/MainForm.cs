@@ -221,9 +221,10 @@ internal sealed class MainForm : Form
             // The old image is not disposed here: the page built before still paints it until the
             // page is rebuilt, and under Mono even after, so it is left to the collector.
             // Image.FromFile keeps the file locked until it is disposed. Copying into a new Bitmap
-            // and disposing the original releases the cached file.
-            using var stream = Image.FromFile(remoteResult.HeroImagePath);
-            _heroImage = new Bitmap(stream);
+            // and disposing the original releases the cached file. A cached file that GDI+ cannot
+            // read (OutOfMemoryException, or ArgumentException when cut short) keeps the current image.
+            try { using var stream = Image.FromFile(remoteResult.HeroImagePath); _heroImage = new Bitmap(stream); }
+            catch (Exception exception) when (exception is OutOfMemoryException or ArgumentException) { }
         }
         AppendLog($"Remote launcher content: {RemoteStateLabel()}, revision {_remote.Revision}.");
         // The enum name is lower-cased and "builtin" becomes "built_in". For example, Live gives
@@ -383,7 +384,7 @@ internal sealed class MainForm : Form
     /// The buttons re-check their own preconditions when busy ends, so they are not simply
     /// re-enabled.
     /// </summary>
-    private void SetBusy(bool busy, string? text = null) { _playButton.Enabled = !busy && _allVersions.Count > 0; _installButton.Enabled = !busy && _versionList.SelectedItems.Count > 0; _versionCombo.Enabled = !busy; _channelCombo.Enabled = !busy; _versionSearch.Enabled = !busy; if (text is not null) _status.Text = text; UseWaitCursor = busy; }
+    private void SetBusy(bool busy, string? text = null) { _playButton.Enabled = !busy && _allVersions.Count > 0; _installButton.Enabled = !busy && _versionList.SelectedItems.Count > 0; _versionCombo.Enabled = !busy; _versionList.Enabled = !busy; _channelCombo.Enabled = !busy; _versionSearch.Enabled = !busy; if (text is not null) _status.Text = text; UseWaitCursor = busy; }
     /// <summary>
     /// The exception message is shown to the user and written to the log.
     /// </summary>
@@ -405,6 +406,7 @@ internal sealed class MainForm : Form
             // The launcher exits right after starting the installer.
             _status.Text = "Update verified. Starting installer..."; UpdaterService.StartInstaller(installer); Application.Exit();
         }
+        catch (OperationCanceledException) { _status.Text = "Update cancelled"; button.Enabled = true; }
         catch (Exception exception) when (exception is HttpRequestException or IOException or InvalidDataException or UnauthorizedAccessException)
         { await _telemetry.TrackAsync("update.failed", "error", "Launcher update download or verification failed.", new Dictionary<string, object> { ["update_version"] = _remote.Update.LatestVersion }); ShowError("Update failed safely", exception); button.Enabled = true; }
     }

@@ -6,10 +6,10 @@ namespace MinecraftFreeLauncher.Tests;
 
 public sealed class LauncherServiceTests
 {
-    private static readonly byte[] Client = Encoding.UTF8.GetBytes("stand-in client jar");
+    internal static readonly byte[] Client = Encoding.UTF8.GetBytes("stand-in client jar");
     private static readonly byte[] Library = Encoding.UTF8.GetBytes("stand-in library jar");
 
-    private static LocalServer ServeVersions(string clientSha1)
+    internal static LocalServer ServeVersions(string clientSha1)
     {
         var server = new LocalServer();
         server.Put("/manifest.json", $$"""
@@ -35,7 +35,7 @@ public sealed class LauncherServiceTests
         return server;
     }
 
-    private static string Sha1(byte[] data)
+    internal static string Sha1(byte[] data)
     {
         using var sha1 = SHA1.Create();
         return Convert.ToHexString(sha1.ComputeHash(data)).ToLowerInvariant();
