@@ -92,7 +92,7 @@ internal sealed class LauncherService
                 ScreenHeight = screenHeight,
                 FullScreen = fullScreen,
                 GameLauncherName = "MinecraftFreeLauncher",
-                GameLauncherVersion = "0.2.0 beta"
+                GameLauncherVersion = AppIdentity.Version
             });
 
             // The game is started without waiting for it to exit. Output lines keep reaching log

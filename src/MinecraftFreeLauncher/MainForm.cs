@@ -14,7 +14,7 @@ internal sealed class MainForm : Form
     public MainForm(LauncherSettings settings, SettingsStore settingsStore, LauncherService launcher, RemoteContentService remoteContent, TelemetryService telemetry, UpdaterService updater, ManagedServerService managedServers)
     {
         _settings = settings; _settingsStore = settingsStore; _launcher = launcher; _remoteContent = remoteContent; _telemetry = telemetry; _updater = updater; _managedServers = managedServers; _heroImage = LoadEmbeddedHero();
-        Text = "Minecraft Free Launcher | 0.2.0 beta"; MinimumSize = new Size(1120, 720); Size = new Size(1320, 840); StartPosition = FormStartPosition.CenterScreen; BackColor = Paper; Font = new Font("Segoe UI", 10f);
+        Text = $"{AppIdentity.ProductName} | {AppIdentity.Version}"; MinimumSize = new Size(1120, 720); Size = new Size(1320, 840); StartPosition = FormStartPosition.CenterScreen; BackColor = Paper; Font = new Font("Segoe UI", 10f);
         // Cancel first so any download, install or launch still running on _lifetime stops before
         // telemetry is stopped and disposed. StopAsync is awaited only when telemetry was actually
         // started.

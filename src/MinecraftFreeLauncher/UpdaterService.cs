@@ -12,7 +12,7 @@ internal sealed class UpdaterService
 
     public UpdaterService()
     {
-        _httpClient.DefaultRequestHeaders.UserAgent.ParseAdd("MinecraftFreeLauncher/0.2.0");
+        _httpClient.DefaultRequestHeaders.UserAgent.ParseAdd("MinecraftFreeLauncher/" + AppIdentity.SemanticVersion);
         _updateDirectory = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
             "MinecraftFreeLauncher",
