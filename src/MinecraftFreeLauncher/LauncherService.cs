@@ -81,7 +81,7 @@ internal sealed class LauncherService
 
             await _launcher.InstallAsync(version, cancellationToken);
 
-            var processStartInfo = await _launcher.BuildProcessAsync(version, new MLaunchOption
+            var process = await _launcher.BuildProcessAsync(version, new MLaunchOption
             {
                 Session = MSession.CreateOfflineSession(displayName),
                 IsDemo = true,
@@ -97,11 +97,11 @@ internal sealed class LauncherService
 
             // The game is started without waiting for it to exit. Output lines keep reaching log
             // after this method returns.
-            var process = new ProcessWrapper(processStartInfo);
-            process.OutputReceived += (_, line) => log(line);
-            process.StartWithEvents();
-            log($"Minecraft started. Process ID: {processStartInfo.Id}.");
-            processId = processStartInfo.Id;
+            var wrapper = new ProcessWrapper(process);
+            wrapper.OutputReceived += (_, line) => log(line);
+            wrapper.StartWithEvents();
+            log($"Minecraft started. Process ID: {process.Id}.");
+            processId = process.Id;
         });
 
         return processId;

@@ -223,7 +223,7 @@ internal sealed class MainForm : Form
             // Image.FromFile keeps the file locked until it is disposed. Copying into a new Bitmap
             // and disposing the original releases the cached file. A cached file that GDI+ cannot
             // read (OutOfMemoryException, or ArgumentException when cut short) keeps the current image.
-            try { using var stream = Image.FromFile(remoteResult.HeroImagePath); _heroImage = new Bitmap(stream); }
+            try { using var original = Image.FromFile(remoteResult.HeroImagePath); _heroImage = new Bitmap(original); }
             catch (Exception exception) when (exception is OutOfMemoryException or ArgumentException) { }
         }
         AppendLog($"Remote launcher content: {RemoteStateLabel()}, revision {_remote.Revision}.");
