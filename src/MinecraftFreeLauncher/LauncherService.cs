@@ -11,8 +11,7 @@ internal sealed class LauncherService
 
     public LauncherService(string gameDirectory)
     {
-        // The old launcher is replaced, and its progress handlers go with it. The game directory
-        // here is the one used later for the installed check.
+        // The game directory here is the one used later for the installed check.
         _gameDirectory = gameDirectory;
         _launcher = CreateLauncher(gameDirectory);
     }
@@ -23,6 +22,7 @@ internal sealed class LauncherService
 
     public void ChangeGameDirectory(string gameDirectory)
     {
+        // The old launcher is replaced, and its progress handlers go with it.
         _gameDirectory = gameDirectory;
         _launcher = CreateLauncher(gameDirectory);
     }
@@ -121,16 +121,16 @@ internal sealed class LauncherService
 
         // The handlers attach to the current launcher instance. A directory change in the middle
         // of an operation leaves them on the old one.
-        _launcher.FileProgressChanged += fileHandler!;
-        _launcher.ByteProgressChanged += byteHandler!;
+        _launcher.FileProgressChanged += fileHandler;
+        _launcher.ByteProgressChanged += byteHandler;
         try
         {
             await operation();
         }
         finally
         {
-            _launcher.FileProgressChanged -= fileHandler!;
-            _launcher.ByteProgressChanged -= byteHandler!;
+            _launcher.FileProgressChanged -= fileHandler;
+            _launcher.ByteProgressChanged -= byteHandler;
         }
     }
 

@@ -331,7 +331,7 @@ internal sealed class MainForm : Form
                     AppendLog($"Managed Multiplayer servers synchronized: {syncResult.Added} active, {syncResult.Removed} replaced or removed.");
                     await _telemetry.TrackAsync("multiplayer.servers_synced", metrics: new Dictionary<string, object> { ["item_count"] = syncResult.Added });
                 }
-                catch (Exception exception) when (exception is IOException or System.IO.InvalidDataException or UnauthorizedAccessException) { AppendLog("Managed server sync skipped safely: " + exception.Message); await _telemetry.TrackAsync("multiplayer.sync_failed", "warning", "Managed server synchronization was skipped."); }
+                catch (Exception exception) when (exception is IOException or InvalidDataException or UnauthorizedAccessException) { AppendLog("Managed server sync skipped safely: " + exception.Message); await _telemetry.TrackAsync("multiplayer.sync_failed", "warning", "Managed server synchronization was skipped."); }
             }
             await _telemetry.TrackAsync("game.launch_started", metrics: new Dictionary<string, object> { ["game_version"] = version.Name });
             await _launcher.InstallAndLaunchDemoAsync(version.Name, _settings.DisplayName, _settings.MaximumRamMb, _settings.CustomJavaPath, _settings.ScreenWidth, _settings.ScreenHeight, _settings.FullScreen, AppendLog, _lifetime.Token);
