@@ -52,10 +52,10 @@ internal sealed class MainForm : Form
         var logo = MakeLabel("BLOCKHUB\nEXAMPLE", 18, FontStyle.Bold, Green); logo.Dock = DockStyle.Top; logo.Height = 52;
         // The list is reversed because each Dock.Top button added later is pushed above the
         // earlier ones. Reversing keeps PLAY at the top and SETTINGS at the bottom.
-        foreach (var item in new[] { ("▶  PLAY", "play"), ("▦  NEWS", "news"), ("⌁  SERVERS", "servers"), ("◆  VERSIONS", "versions"), ("≡  ACTIVITY", "activity"), ("⚙  SETTINGS", "settings") }.Reverse())
+        foreach (var (text, page) in new[] { ("▶  PLAY", "play"), ("▦  NEWS", "news"), ("⌁  SERVERS", "servers"), ("◆  VERSIONS", "versions"), ("≡  ACTIVITY", "activity"), ("⚙  SETTINGS", "settings") }.Reverse())
         {
-            var button = MakeButton(item.Item1, Ink, Color.WhiteSmoke); button.FlatAppearance.BorderColor = Color.FromArgb(57, 66, 64);
-            button.Dock = DockStyle.Top; button.Height = 46; button.TextAlign = ContentAlignment.MiddleLeft; button.Padding = new Padding(12, 0, 0, 0); button.Click += (_, _) => ShowPage(item.Item2); side.Controls.Add(button);
+            var button = MakeButton(text, Ink, Color.WhiteSmoke); button.FlatAppearance.BorderColor = Color.FromArgb(57, 66, 64);
+            button.Dock = DockStyle.Top; button.Height = 46; button.TextAlign = ContentAlignment.MiddleLeft; button.Padding = new Padding(12, 0, 0, 0); button.Click += (_, _) => ShowPage(page); side.Controls.Add(button);
         }
         // The logo is added after the buttons so it docks above all of them.
         side.Controls.Add(logo);
